@@ -25,7 +25,7 @@ namespace DistanceMap
             IsolatedStorageFile iso = IsolatedStorageFile.GetUserStoreForApplication();
 
             string[] filenames = iso.GetFileNames("*.xml");
-            if (filenames.Length == 1)
+            if (filenames.Length == 0)
             {
                 Location l = new Location();
                 l.Name = "No Locations Saved";
