@@ -66,24 +66,25 @@ namespace MapsApi
         }
 
         // geocode: the first place whose name holds the address, ignoring case; elevation: that of the nearest place.
+        // Laid out one element a line, as the real services answer.
         string Answer(string path, Dictionary<string, string> query)
         {
             if (path == "/maps/api/geocode/xml")
             {
                 string address = query.TryGetValue("address", out var a) ? a.Trim() : "";
                 var place = places.FirstOrDefault(p => address.Length > 0 && p.Name.IndexOf(address, StringComparison.OrdinalIgnoreCase) >= 0);
-                return place.Name == null ? "<GeocodeResponse><status>ZERO_RESULTS</status></GeocodeResponse>"
-                    : "<GeocodeResponse><status>OK</status><result><formatted_address>" + SecurityElement.Escape(place.Name) + "</formatted_address><geometry><location><lat>"
-                        + Text(place.Latitude) + "</lat><lng>" + Text(place.Longitude) + "</lng></location></geometry></result></GeocodeResponse>";
+                return place.Name == null ? "<GeocodeResponse>\n <status>ZERO_RESULTS</status>\n</GeocodeResponse>\n"
+                    : "<GeocodeResponse>\n <status>OK</status>\n <result>\n  <formatted_address>" + SecurityElement.Escape(place.Name) + "</formatted_address>\n  <geometry>\n   <location>\n    <lat>"
+                        + Text(place.Latitude) + "</lat>\n    <lng>" + Text(place.Longitude) + "</lng>\n   </location>\n  </geometry>\n </result>\n</GeocodeResponse>\n";
             }
             if (path == "/maps/api/elevation/xml" && query.TryGetValue("locations", out var locations) && locations.Split(',').Length == 2)
             {
                 double lat = Number(locations.Split(',')[0]), lon = Number(locations.Split(',')[1]);
                 var place = places.OrderBy(p => Math.Pow(p.Latitude - lat, 2) + Math.Pow((p.Longitude - lon) * Math.Cos(lat * Math.PI / 180), 2)).First();
-                return "<ElevationResponse><status>OK</status><result><location><lat>" + Text(lat) + "</lat><lng>" + Text(lon) + "</lng></location><elevation>"
-                    + Text(place.Elevation) + "</elevation></result></ElevationResponse>";
+                return "<ElevationResponse>\n <status>OK</status>\n <result>\n  <location>\n   <lat>" + Text(lat) + "</lat>\n   <lng>" + Text(lon) + "</lng>\n  </location>\n  <elevation>"
+                    + Text(place.Elevation) + "</elevation>\n </result>\n</ElevationResponse>\n";
             }
-            return "<status>INVALID_REQUEST</status>";
+            return "<status>INVALID_REQUEST</status>\n";
         }
 
         static Dictionary<string, string> Query(string query)

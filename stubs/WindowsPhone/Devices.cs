@@ -204,6 +204,7 @@ namespace Microsoft.Xna.Framework.GamerServices
         {
             Console.WriteLine("[" + title + "] " + description + " (default: " + defaultText + ")  (type a line; empty cancels)");
             string line = Console.In.ReadLine();
+            Console.WriteLine("> " + line);
             var result = new KeyboardInputResult { AsyncState = state, Text = string.IsNullOrEmpty(line) ? null : line };
             if (callback != null)
             {

@@ -189,7 +189,7 @@ namespace Microsoft.Phone
             switch (element)
             {
                 case TextBlock text:
-                    if (text.Text.Length > 0)
+                    if (!string.IsNullOrEmpty(text.Text))
                     {
                         Add(screen, text, text.Text, text.Text + disabled);
                     }
@@ -201,7 +201,7 @@ namespace Microsoft.Phone
                     Add(screen, radio, Show(radio.Content), (radio.IsChecked == true ? "(o) " : "( ) ") + Show(radio.Content) + disabled);
                     break;
                 case Pushpin pin:
-                    Add(screen, pin, Show(pin.Content), "pin " + Show(pin.Content) + " at " + Show(pin.Location));
+                    Add(screen, pin, Show(pin.Content), "pin " + (pin.Name == null ? "" : pin.Name + " ") + Show(pin.Content) + " at " + Show(pin.Location));
                     break;
                 case ButtonBase button:
                     Add(screen, button, Show(button.Content), "[" + Show(button.Content) + "]" + disabled);

@@ -181,6 +181,7 @@ namespace System.Windows
         {
             Console.WriteLine("[" + caption + "] " + messageBoxText + (button == MessageBoxButton.OKCancel ? "  (ok / cancel)" : "  (ok)"));
             string answer = Console.In.ReadLine();
+            Console.WriteLine("> " + answer);
             return button == MessageBoxButton.OKCancel && answer?.Trim().ToLowerInvariant() == "cancel" ? MessageBoxResult.Cancel : MessageBoxResult.OK;
         }
     }
