@@ -13,15 +13,12 @@ namespace DistanceMap.Tests
     // replacement behind http_proxy; dialogs take their answers from the given input lines.
     public abstract class PhoneTest
     {
-        static readonly MapsApi.MapsServer Maps = StartMaps();
         protected readonly StringWriter Output = new StringWriter();
         protected PhoneHost Host;
 
-        static MapsApi.MapsServer StartMaps()
+        static PhoneTest()
         {
-            var maps = MapsApi.MapsServer.Start();
-            Environment.SetEnvironmentVariable("http_proxy", maps.ProxyUrl);
-            return maps;
+            Environment.SetEnvironmentVariable("http_proxy", MapsApi.MapsServer.Start().ProxyUrl);
         }
 
         protected PhoneTest()
