@@ -180,7 +180,6 @@ namespace Microsoft.Phone.Controls
 
     public class PerformanceProgressBar : Control
     {
-        public bool IsIndeterminate { get; set; }
     }
 }
 
@@ -192,7 +191,6 @@ namespace Microsoft.Phone.Shell
     public interface IApplicationBar
     {
         bool IsVisible { get; set; }
-        bool IsMenuEnabled { get; set; }
         ApplicationBarMode Mode { get; set; }
         IList Buttons { get; }
         IList MenuItems { get; }
@@ -201,7 +199,6 @@ namespace Microsoft.Phone.Shell
     public class ApplicationBar : IApplicationBar
     {
         public bool IsVisible { get; set; } = true;
-        public bool IsMenuEnabled { get; set; } = true;
         public ApplicationBarMode Mode { get; set; }
         public IList Buttons { get; } = new List<object>();
         public IList MenuItems { get; } = new List<object>();

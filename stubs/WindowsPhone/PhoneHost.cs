@@ -91,6 +91,18 @@ namespace Microsoft.Phone
         // Carries out one command, then lets the app settle.
         public void Execute(string command)
         {
+            try
+            {
+                Carry(command);
+            }
+            catch (FormatException) when (!Closed)
+            {
+                Console.WriteLine("Numbers are written as 47.6097 or -122.3331.");
+            }
+        }
+
+        void Carry(string command)
+        {
             Screen();
             string[] words = command.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
             string rest = command.Trim().Substring(words[0].Length).Trim();
@@ -104,14 +116,13 @@ namespace Microsoft.Phone
                 case "hold/3":
                     Act(rest, Hold);
                     break;
-                case "type/3":
-                    Act(words[1], element => ((TextBox)element).Text = words[2], Page.FindName(words[1]) as TextBox);
+                case "type/3" when Page.FindName(words[1]) is TextBox box:
+                    Run(() => box.Text = words[2]);
                     break;
-                case "pick/3":
-                    Act(words[1], element => Pick((ListPicker)element, words[2]), Page.FindName(words[1]) as ListPicker);
+                case "pick/3" when Page.FindName(words[1]) is ListPicker picker:
+                    Run(() => Pick(picker, words[2]));
                     break;
-                case "drag/3":
-                    var map = entries.Select(e => e.Element).OfType<Map>().First();
+                case "drag/3" when entries.Select(e => e.Element).OfType<Map>().FirstOrDefault() is Map map:
                     var centre = map.ViewportPointToLocation(new Point(240 - Number(words[1]), 400 - Number(words[2])));
                     Run(() => map.SetView(centre, map.ZoomLevel));
                     break;
@@ -131,16 +142,18 @@ namespace Microsoft.Phone
                     });
                     break;
                 case "gps/3":
-                    Run(() => GeoCoordinateWatcher.SetDevicePosition(new GeoCoordinate(Number(words[1]), Number(words[2])), false));
+                    var device = new GeoCoordinate(Number(words[1]), Number(words[2]));
+                    Run(() => GeoCoordinateWatcher.SetDevicePosition(device, false));
                     break;
                 case "heading/2":
-                    Run(() => Compass.SetHeading(Number(words[1])));
+                    double heading = Number(words[1]);
+                    Run(() => Compass.SetHeading(heading));
                     break;
                 case "rotate/1":
                     Run(Page.Rotate);
                     break;
                 default:
-                    Console.WriteLine("Unknown command: " + command.Trim() + ". Commands: " + Commands);
+                    Console.WriteLine("Can't do \"" + command.Trim() + "\" here. Commands: " + Commands);
                     break;
             }
         }
@@ -260,9 +273,9 @@ namespace Microsoft.Phone
         static double Number(string text) => double.Parse(text, CultureInfo.InvariantCulture);
 
         // Finds the element by its number on the screen or by its text (whole, else a part of it), then acts on the UI thread.
-        void Act(string target, Action<object> action, object found = null)
+        void Act(string target, Action<object> action)
         {
-            found = found ?? (int.TryParse(target, out int n) && n >= 1 && n <= entries.Count ? entries[n - 1].Element
+            var found = (int.TryParse(target, out int n) && n >= 1 && n <= entries.Count ? entries[n - 1].Element
                 : entries.Where(e => e.Label.Equals(target, StringComparison.OrdinalIgnoreCase)).Select(e => e.Element).FirstOrDefault()
                 ?? entries.Where(e => e.Label.IndexOf(target, StringComparison.OrdinalIgnoreCase) >= 0).Select(e => e.Element).FirstOrDefault());
             if (found == null)

@@ -226,15 +226,12 @@ namespace System.Windows.Navigation
 
     public class NavigationFailedEventArgs : EventArgs
     {
-        public Exception Exception { get; set; }
-        public bool Handled { get; set; }
     }
 
     public sealed class NavigationService
     {
         readonly Microsoft.Phone.Controls.PhoneApplicationFrame frame;
         internal NavigationService(Microsoft.Phone.Controls.PhoneApplicationFrame frame) { this.frame = frame; }
-        public bool CanGoBack => frame.CanGoBack;
         public bool Navigate(Uri source) => frame.Navigate(source);
         public void GoBack() => frame.GoBack();
     }
@@ -260,8 +257,6 @@ namespace System.Windows.Threading
 
         internal static void Reset() => ui = new Dispatcher();
 
-        public bool CheckAccess() => true;
-
         public void BeginInvoke(Action a) => Post(_ => a(), null);
 
         public override void Post(SendOrPostCallback d, object state)
@@ -277,7 +272,13 @@ namespace System.Windows.Threading
 
         public override SynchronizationContext CreateCopy() => this;
 
-        public override void OperationStarted() => Interlocked.Increment(ref operations);
+        public override void OperationStarted()
+        {
+            lock (queue)
+            {
+                operations++;
+            }
+        }
 
         public override void OperationCompleted()
         {
