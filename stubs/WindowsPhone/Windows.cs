@@ -45,7 +45,6 @@ namespace System.Windows
         public static readonly RoutedEvent MouseLeftButtonDownEvent = new RoutedEvent();
         public Visibility Visibility { get; set; }
         public double Opacity { get; set; } = 1;
-        public bool IsHitTestVisible { get; set; } = true;
         public Transform RenderTransform { get; set; }
         public Point RenderTransformOrigin { get; set; }
         public event MouseButtonEventHandler MouseLeftButtonDown;
