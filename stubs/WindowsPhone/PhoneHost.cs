@@ -42,7 +42,7 @@ namespace Microsoft.Phone
         // The emulator: starts the app with the GPS at [LAT LON] (none: no fix), then takes commands from standard input.
         public static int Run(Assembly app, string[] args)
         {
-            var position = args.Length >= 2 ? new GeoCoordinate(double.Parse(args[0], CultureInfo.InvariantCulture), double.Parse(args[1], CultureInfo.InvariantCulture)) : null;
+            var position = args.Length >= 2 ? new GeoCoordinate(Number(args[0]), Number(args[1])) : null;
             var host = new PhoneHost(app, position);
             try
             {
