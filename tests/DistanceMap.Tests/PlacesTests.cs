@@ -1,4 +1,7 @@
+using System;
 using System.IO.IsolatedStorage;
+using System.Net;
+using System.Net.Sockets;
 using Xunit;
 
 namespace DistanceMap.Tests
@@ -20,6 +23,24 @@ namespace DistanceMap.Tests
             return Do("tap location info");
         }
 
+        // The maps service can't be reached while the action runs: its requests go to a loopback port nothing listens on.
+        static void Unreachable(Action action)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var proxy = WebRequest.DefaultWebProxy;
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port);
+            listener.Stop();
+            try
+            {
+                action();
+            }
+            finally
+            {
+                WebRequest.DefaultWebProxy = proxy;
+            }
+        }
+
         [Fact]
         public void SearchCentresTheMapOnThePlaceAndClosesTheBox()
         {
@@ -39,6 +60,10 @@ namespace DistanceMap.Tests
 
             Assert.Contains("[Not Found] No Results Found", Output.ToString());
             Assert.Contains("map centre 47.609700,-122.333100", screen);
+
+            Unreachable(() => screen = Search("london"));
+            Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(Output.ToString(), "No Results Found").Count);
+            Assert.Contains("map centre 47.609700,-122.333100", screen);
         }
 
         [Fact]
@@ -50,8 +75,24 @@ namespace DistanceMap.Tests
             Assert.Contains("==== LocationInfo", info);
             Assert.Contains("31.559000", info);
             Assert.Contains("35.473200", info);
-            Assert.Contains("-430.00 (ft)", info);
+            Assert.Contains("-1410.76 (ft)", info);
             Assert.Contains("Below Sea Level", info);
+
+            Do("back");
+            Do("tap settings");
+            Do("pick lstDistanceUnit Meters");
+            Do("tap save", "ok\n");
+            Do("tap 3");
+            Assert.Contains("-430.00 (m)", Do("tap location info"));
+        }
+
+        [Fact]
+        public void LocationInfoThatCannotReachTheServiceSaysSo()
+        {
+            Start("ok\n");
+            Unreachable(() => Assert.Contains("==== MainPage", InfoOfAPinAt("dead sea")));
+
+            Assert.Contains("[Not Found] Could not find altitude for this location", Output.ToString());
         }
 
         [Fact]
@@ -76,6 +117,10 @@ namespace DistanceMap.Tests
             Assert.Contains("[Location Name] Enter a name (default: New Location)", Output.ToString());
             Assert.Contains("[Save Location]", screen);
             Assert.Empty(IsolatedStorageFile.GetUserStoreForApplication().GetFileNames("*.xml"));
+
+            screen = Do("tap Save Location", "Home/Work\nok\n");
+            Assert.Contains("[Not Saved] Home/Work is not a valid name", Output.ToString());
+            Assert.Contains("[Save Location]", screen);
         }
 
         [Fact]

@@ -67,6 +67,12 @@ namespace DistanceMap
         {
             IsolatedStorageFile iso = IsolatedStorageFile.GetUserStoreForApplication();
 
+            if (LocationName.IndexOfAny(System.IO.Path.GetInvalidFileNameChars()) >= 0)
+            {
+                Deployment.Current.Dispatcher.BeginInvoke(() => MessageBox.Show(LocationName + " is not a valid name", "Not Saved", MessageBoxButton.OK));
+                return;
+            }
+
             if (iso.FileExists(LocationName + ".xml"))
             {
                 iso.DeleteFile(LocationName + ".xml");

@@ -761,12 +761,12 @@ namespace DistanceMap
             return;
         }
    
+            try
+            {
         using (StreamReader reader = new StreamReader(e.Result))
         {
             resXML = reader.ReadToEnd();
         }
-            try
-            {
                 using (XmlReader MyData = XmlReader.Create(new StringReader(resXML)))
                 {
 
@@ -838,12 +838,12 @@ namespace DistanceMap
         return;
     }
    
+        try
+        {
     using (StreamReader reader = new StreamReader(e.Result))
     {
         resXML = reader.ReadToEnd();
     }
-        try
-        {
           
             using (XmlReader MyData = XmlReader.Create(new StringReader(resXML)))
             {
@@ -853,7 +853,7 @@ namespace DistanceMap
 
             if (strWindPaylaod.Length > 0)
             {
-                strWindPaylaod = string.Format("{0:0.00}", double.Parse(strWindPaylaod, CultureInfo.InvariantCulture)) + GetAltitudeDisplay();
+                strWindPaylaod = string.Format("{0:0.00}", ConvertDistance(double.Parse(strWindPaylaod, CultureInfo.InvariantCulture), GetAltitudeDisplay() == " (ft) " ? DistanceUnit.Feet : DistanceUnit.Meters)) + GetAltitudeDisplay();
                 this.NavigationService.Navigate(new Uri("/LocationInfo.xaml?Altitude="+strWindPaylaod+"&Latitude="+SelectedPin.Location.Latitude.ToString()+"&Longitude="+SelectedPin.Location.Longitude.ToString(), UriKind.Relative));
             
             }
