@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Device.Location;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using AllaLix;
@@ -21,7 +22,7 @@ namespace DistanceMap.Tests
             gps.Start();
             Deployment.Current.Dispatcher.RunUntilIdle();
 
-            Assert.Equal(new[] { GeoPositionStatus.NoData, GeoPositionStatus.Initializing }, statuses);
+            Assert.Equal(new[] { GeoPositionStatus.NoData, GeoPositionStatus.Ready }, statuses);
             Assert.Equal(60, positions.Count);
             Assert.Equal(36.56679 + (36.56743 - 36.56679) / 60, positions[0].Latitude, 9);
             Assert.Equal(36.56743, positions.Last().Latitude, 9);
@@ -29,6 +30,24 @@ namespace DistanceMap.Tests
             Assert.All(positions, p => Assert.Equal(298.6, p.Course));
             gps.Stop();
             Assert.Equal(GeoPositionStatus.Disabled, gps.Status);
+        }
+
+        [Fact]
+        public void ReadsItsRouteAlikeWhereTheDecimalSeparatorIsAComma()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var gps = new FakeGps();
+                gps.Start();
+                Assert.Equal(36.56679, gps.Position.Location.Latitude, 9);
+                Assert.Equal(-121.94615, gps.Position.Location.Longitude, 9);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
     }
 }

@@ -4,6 +4,7 @@ using System.Device.Location;
 using System.Xml;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Windows.Threading;
 
@@ -75,22 +76,22 @@ namespace AllaLix
                 var routeData = XDocument.Load(reader);
 
                 _updateInterval = (from waypoint in routeData.Elements("routes")
-                                   select Convert.ToInt32(waypoint.Attribute("update_interval").Value)).First();
+                                   select Convert.ToInt32(waypoint.Attribute("update_interval").Value, CultureInfo.InvariantCulture)).First();
 
                 _pause = (from waypoint in routeData.Elements("routes")
-                          select Convert.ToInt32(waypoint.Attribute("pause").Value)).First();
+                          select Convert.ToInt32(waypoint.Attribute("pause").Value, CultureInfo.InvariantCulture)).First();
 
                 _speed = (from waypoint in routeData.Elements("routes")
-                          select Convert.ToDouble(waypoint.Attribute("meters_per_second").Value)).First();
+                          select Convert.ToDouble(waypoint.Attribute("meters_per_second").Value, CultureInfo.InvariantCulture)).First();
 
                 _points = (from waypoint in routeData.Element("routes").Elements("route")
                            select new RoutePoint
                                       {
-                                          Duration = Convert.ToDouble(waypoint.Attribute("duration").Value),
-                                          Heading = Convert.ToDouble(waypoint.Attribute("heading").Value),
-                                          Latitude = Convert.ToDouble(waypoint.Attribute("lat").Value),
-                                          Longitude = Convert.ToDouble(waypoint.Attribute("lon").Value),
-                                          TimesToFire = Convert.ToInt32((Convert.ToDouble(waypoint.Attribute("duration").Value) * 1000) / _updateInterval)
+                                          Duration = Convert.ToDouble(waypoint.Attribute("duration").Value, CultureInfo.InvariantCulture),
+                                          Heading = Convert.ToDouble(waypoint.Attribute("heading").Value, CultureInfo.InvariantCulture),
+                                          Latitude = Convert.ToDouble(waypoint.Attribute("lat").Value, CultureInfo.InvariantCulture),
+                                          Longitude = Convert.ToDouble(waypoint.Attribute("lon").Value, CultureInfo.InvariantCulture),
+                                          TimesToFire = Convert.ToInt32((Convert.ToDouble(waypoint.Attribute("duration").Value, CultureInfo.InvariantCulture) * 1000) / _updateInterval)
                                       }).ToList<RoutePoint>();
 
                 for (int x = 0; x < _points.Count - 1; x++)
@@ -109,7 +110,7 @@ namespace AllaLix
             if (_currentStatus == GeoPositionStatus.NoData)
             {
                 _timer.Interval = TimeSpan.FromMilliseconds(_updateInterval);
-                _currentStatus = GeoPositionStatus.Initializing;
+                _currentStatus = GeoPositionStatus.Ready;
                 StatusChanged(this, new GeoPositionStatusChangedEventArgs(_currentStatus));
             }
 
