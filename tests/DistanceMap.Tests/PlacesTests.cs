@@ -90,7 +90,10 @@ namespace DistanceMap.Tests
         public void LocationInfoThatCannotReachTheServiceSaysSo()
         {
             Start("ok\n");
-            Unreachable(() => Assert.Contains("==== MainPage", InfoOfAPinAt("dead sea")));
+            Search("dead sea");
+            Do("tap add pin");
+            Do("tap 3");
+            Unreachable(() => Assert.Contains("==== MainPage", Do("tap location info")));
 
             Assert.Contains("[Not Found] Could not find altitude for this location", Output.ToString());
         }
