@@ -13,13 +13,13 @@ namespace DistanceMap
         public PanoramaPage1()
         {
             InitializeComponent();
-            string r = System.Reflection.Assembly.GetExecutingAssembly().FullName;
-            string[] ee = r.Split('=');
-            string br = ee[1];
-            string[] ooo = br.Split(',');
-            string FirstPart = ooo[0];
+            string assemblyName = System.Reflection.Assembly.GetExecutingAssembly().FullName;
+            string[] nameParts = assemblyName.Split('=');
+            string versionPart = nameParts[1];
+            string[] versionFields = versionPart.Split(',');
+            string version = versionFields[0];
 
-            txtVersion.Text = FirstPart;
+            txtVersion.Text = version;
         }
 
         
