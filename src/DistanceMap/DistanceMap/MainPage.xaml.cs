@@ -705,11 +705,11 @@ namespace DistanceMap
         void RemovePolyLine()
         {
             
-            List<MapPolyline> AllPins = ((mapView.Children).OfType<MapPolyline>()).ToList();
+            List<MapPolyline> AllLines = ((mapView.Children).OfType<MapPolyline>()).ToList();
 
-            foreach (MapPolyline NewPin in AllPins)
+            foreach (MapPolyline line in AllLines)
             {
-                mapView.Children.Remove(NewPin);
+                mapView.Children.Remove(line);
 
             }
         }
@@ -820,18 +820,18 @@ namespace DistanceMap
         void getElevation(GeoCoordinate Location)
         {
     string url = "http://maps.googleapis.com/maps/api/elevation/xml?locations=Lat,Lon&sensor=false";
-            string replaceLat = url.Replace("Lat",Location.Latitude.ToString(CultureInfo.InvariantCulture));
-            replaceLat = replaceLat.Replace("Lon",Location.Longitude.ToString(CultureInfo.InvariantCulture));
+            string urlreplaced = url.Replace("Lat",Location.Latitude.ToString(CultureInfo.InvariantCulture));
+            urlreplaced = urlreplaced.Replace("Lon",Location.Longitude.ToString(CultureInfo.InvariantCulture));
 
     WebClient webClientElevation = new System.Net.WebClient();
-    webClientElevation.OpenReadAsync(new Uri(replaceLat));
+    webClientElevation.OpenReadAsync(new Uri(urlreplaced));
     webClientElevation.OpenReadCompleted += new OpenReadCompletedEventHandler(AltitudeClient_OpenReadCompleted);
 }
 
         void AltitudeClient_OpenReadCompleted(object sender, OpenReadCompletedEventArgs e)
 {
     string resXML="";
-    string strWindPaylaod="";
+    string strElevation="";
 
     if (e.Cancelled)
     {
@@ -848,13 +848,13 @@ namespace DistanceMap
             using (XmlReader MyData = XmlReader.Create(new StringReader(resXML)))
             {
                 MyData.ReadToFollowing("elevation");
-                strWindPaylaod = MyData.ReadElementContentAsString();
+                strElevation = MyData.ReadElementContentAsString();
             }
 
-            if (strWindPaylaod.Length > 0)
+            if (strElevation.Length > 0)
             {
-                strWindPaylaod = string.Format("{0:0.00}", ConvertDistance(double.Parse(strWindPaylaod, CultureInfo.InvariantCulture), GetAltitudeDisplay() == " (ft) " ? DistanceUnit.Feet : DistanceUnit.Meters)) + GetAltitudeDisplay();
-                this.NavigationService.Navigate(new Uri("/LocationInfo.xaml?Altitude="+strWindPaylaod+"&Latitude="+SelectedPin.Location.Latitude.ToString()+"&Longitude="+SelectedPin.Location.Longitude.ToString(), UriKind.Relative));
+                strElevation = string.Format("{0:0.00}", ConvertDistance(double.Parse(strElevation, CultureInfo.InvariantCulture), GetAltitudeDisplay() == " (ft) " ? DistanceUnit.Feet : DistanceUnit.Meters)) + GetAltitudeDisplay();
+                this.NavigationService.Navigate(new Uri("/LocationInfo.xaml?Altitude="+strElevation+"&Latitude="+SelectedPin.Location.Latitude.ToString()+"&Longitude="+SelectedPin.Location.Longitude.ToString(), UriKind.Relative));
             
             }
         
