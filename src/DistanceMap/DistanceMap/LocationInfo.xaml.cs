@@ -54,11 +54,10 @@ namespace DistanceMap
         }
         private void GetName(IAsyncResult res)
         {
-            string s = Guide.EndShowKeyboardInput(res);
-            if (s != null)
+            string name = Guide.EndShowKeyboardInput(res);
+            if (name != null)
             {
-                string yourname = Guide.EndShowKeyboardInput(res);
-                SaveLocation(yourname);
+                SaveLocation(name);
             }
 
         }

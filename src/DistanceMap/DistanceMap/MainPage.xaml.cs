@@ -78,8 +78,7 @@ namespace DistanceMap
         bool CheckInternetConnection()
         {
             
-            var internetConnectionExists = NetworkInterface.GetIsNetworkAvailable();
-              return internetConnectionExists;
+            return NetworkInterface.GetIsNetworkAvailable();
           
         }
 
@@ -812,9 +811,7 @@ namespace DistanceMap
 
         private void btnGo_Click(object sender, RoutedEventArgs e)
         {
-            string Find = txtSearch.Text;
-
-            SearchMap(Find);
+            SearchMap(txtSearch.Text);
         }
 
         void getElevation(GeoCoordinate Location)
